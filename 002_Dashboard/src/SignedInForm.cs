@@ -91,7 +91,7 @@ namespace Dashboard
                 string strLatestMPFileVersion = Path.GetFileName(m_cNewerVersion.URL);
                 if ((m_cNewerVersion.major.Equals(strMPFileMajor)) &&
                     (m_cNewerVersion.MP.Equals(strMPFileMinor)) &&
-                    (strLatestMPFileVersion.Equals(strLatestMPFileVersion)))
+                    (strMPFileVersion.Equals(strLatestMPFileVersion)))
                     bSameVersion = true;
             }
 
