@@ -115,9 +115,10 @@ namespace Dashboard
 
             try
             {
+                FallbackCredentialsFactory.Reset();
                 m_Credentials = FallbackCredentialsFactory.GetCredentials().GetCredentials();
             }
-            catch (AmazonClientException ex)
+            catch (Exception ex)
             {
                 LogMessageToFile(ex.Message);
             }
