@@ -10,6 +10,7 @@ pids+=($!)
 export AWS_ENDPOINT_URL_S3=http://127.0.0.1:$port AWS_DEFAULT_REGION=us-east-1 AWS_EC2_METADATA_DISABLED=true
 
 if [ -z "$DISPLAY" ]; then
+    rm -f "$1/display"
     Xvfb -displayfd 3 -screen 0 1280x1024x24 -nolisten tcp 3> "$1/display" > /dev/null 2>&1 &
     pids+=($!)
     until [ -s "$1/display" ]; do sleep 0.2; done
