@@ -39,8 +39,8 @@ namespace Dashboard
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(cVersionsResponseParams));
                     cVersionsResponseParams cLatestVersion = (cVersionsResponseParams)serializer.ReadObject(response.GetResponseStream());
                     // Only a newer SP of the installed major version is offered
-                    if ((cLatestVersion.major.Equals(GetInstalledSEMajorVersion().ToString())) &&
-                        (int.Parse(cLatestVersion.MP) > GetInstalledSESPVersion()))
+                    if ((cLatestVersion.major.Equals(vInstalledVersion.Major.ToString())) &&
+                        (int.Parse(cLatestVersion.MP) > vInstalledVersion.Build))
                         cNewerVersion = cLatestVersion;
                 }
             }

@@ -20,6 +20,7 @@ namespace Dashboard.Tests
     public class SignedInFormTests : IDisposable
     {
         const string m_sMMSettings = "<settings units=\"mm\" />";
+        static readonly string[] m_astrCredentialVariables = { "AWS_ACCESS_KEY_ID", "AWS_SECRET_ACCESS_KEY", "AWS_SESSION_TOKEN" };
         static readonly string m_sBinFolder = AppDomain.CurrentDomain.BaseDirectory;
         static readonly string m_sEndpoint = Environment.GetEnvironmentVariable("AWS_ENDPOINT_URL_S3");
         readonly IAmazonS3 m_s3Client = new AmazonS3Client("test", "test", RegionEndpoint.USEast1);
@@ -35,7 +36,7 @@ namespace Dashboard.Tests
             SetStatic(typeof(SignedInForm), "m_cNewerVersion", null);
             SetStatic(typeof(SignedInForm), "m_sInstalledPathToMP", string.Empty);
             SetStatic(typeof(SignedInForm), "m_bShutDownDashboard", false);
-            foreach (string strVariable in new[] { "AWS_ACCESS_KEY_ID", "AWS_SECRET_ACCESS_KEY", "AWS_SESSION_TOKEN" })
+            foreach (string strVariable in m_astrCredentialVariables)
                 Environment.SetEnvironmentVariable(strVariable, "test");
 
             m_sHostFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
@@ -239,7 +240,7 @@ namespace Dashboard.Tests
         [Fact]
         public void UploadPreferences_WithoutCredentialsUploadsNothing()
         {
-            foreach (string strVariable in new[] { "AWS_ACCESS_KEY_ID", "AWS_SECRET_ACCESS_KEY", "AWS_SESSION_TOKEN" })
+            foreach (string strVariable in m_astrCredentialVariables)
                 Environment.SetEnvironmentVariable(strVariable, null);
             ShowForm(null);
             Assert.Equal(1, Click("PrefsUploadButton"));
