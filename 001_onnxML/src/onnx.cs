@@ -98,6 +98,7 @@ namespace onnxML
                         }
                     }
                 }
+                options.Dispose();
                 // The result holds one value per class-1 entry found, so its length matches the
                 // row count only if every map contains key 1; it is left unchanged when resVecX is
                 // null.

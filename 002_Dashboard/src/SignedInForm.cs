@@ -296,6 +296,7 @@ namespace Dashboard
             try
             {
                 WebResponse response = request.GetResponse();
+                response.Close();
             }
             catch
             {
@@ -445,6 +446,9 @@ namespace Dashboard
             }
 
             SEPrefs.Start();
+            // Its output is read as it comes, so that the wizard never waits on a full pipe
+            SEPrefs.BeginOutputReadLine();
+            SEPrefs.BeginErrorReadLine();
             // This is a synchronous step
             SEPrefs.WaitForExit();
             SEPrefs.Close();
@@ -521,6 +525,7 @@ namespace Dashboard
                 Console.Error.WriteLine("Failed to upload file: {0}", strTempPrefsFileNameWithPath);
                 SEDashboardForm.LogMessageToFile(ex.Message);
             }
+            s3Client.Dispose();
         }
 
         void DownloadPrefsFromAWS()
@@ -589,6 +594,7 @@ namespace Dashboard
                             }
                         } // if (!strCloudMD5.Contains("-"))
                     } // if ((response.ETag != null) && (response.ETag.Length > 0))
+                    response.Dispose();
                 } // if (null != response)
             } // End try
             catch (Exception ex)
@@ -598,6 +604,7 @@ namespace Dashboard
                 Console.Error.WriteLine("Failed to download file: {0}", strAWSTransferFileName);
                 SEDashboardForm.LogMessageToFile(ex.Message);
             }
+            s3Client.Dispose();
             if (!bFileRetrieved)
             {
                 String sMessage = SEDashboardForm.m_Resources.GetString("IDS_NO_PREFS_SAVED_IN_CLOUD");

@@ -230,11 +230,16 @@ namespace Dashboard.Tests
         [Fact]
         public void UploadPreferences_PutsTheHostSettingsInTheBucket()
         {
+            // More settings than the wizard's output pipe holds
+            string strSettings = "<settings units=\"mm\">" + string.Concat(Enumerable.Range(0, 5000).Select(n => "<option name=\"option" + n + "\" />")) + "</settings>";
+            File.WriteAllText(Path.Combine(m_sHostFolder, "HostSettings.xml"), strSettings);
             ShowForm(null);
-            Assert.Equal(0, Click("PrefsUploadButton"));
+            // Were the wizard's output never read, both would wait for ever: the wizard is ended after 30 s
+            using (new System.Threading.Timer(state => Process.Start("pkill", "-f " + m_sHostFolder), null, 30000, Timeout.Infinite))
+                Assert.Equal(0, Click("PrefsUploadButton"));
 
             using (StreamReader reader = new StreamReader(m_s3Client.GetObject(m_sBucketName, "220.0.3.0.sepref").ResponseStream))
-                Assert.Equal(m_sMMSettings, reader.ReadToEnd());
+                Assert.Equal(strSettings, reader.ReadToEnd());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 // Stand-in for the host's settings wizard. Its settings file is HostSettings.xml, beside it.
 // -S ... -T file: writes the host's settings file to that file.
 // -C ... -T file: copies that file over the host's settings file.
+// Each copy first writes the settings that it copies to the standard output.
 using System;
 using System.IO;
 
@@ -14,10 +15,12 @@ class Program
         string strTransferFileNameWithPath = args[Array.IndexOf(args, "-T") + 1];
         if (Array.IndexOf(args, "-S") >= 0)
         {
+            Console.Write(File.ReadAllText(strSettingsFileNameWithPath));
             File.Copy(strSettingsFileNameWithPath, strTransferFileNameWithPath, true);
         }
         else if (Array.IndexOf(args, "-C") >= 0)
         {
+            Console.Write(File.ReadAllText(strTransferFileNameWithPath));
             File.Copy(strTransferFileNameWithPath, strSettingsFileNameWithPath, true);
         }
     }
