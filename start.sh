@@ -25,7 +25,7 @@ echo "{\"major\":\"220\",\"MP\":\"5\",\"URL\":\"$AWS_ENDPOINT_URL_S3/gateway/mp/
     aws s3 cp - s3://gateway/versions.json --acl public-read > /dev/null
 
 # The Dashboard's settings point at all of these.
-cp -r 002_Dashboard/src/bin/Debug/net48/. "$run"
+cp -r Dashboard/src/bin/Debug/net48/. "$run"
 sed -i -e "/\"ExistingSEInstallFolder\"/{n;s#<value>.*</value>#<value>$host</value>#}" \
     -e "/\"CloudGatewayURL\"/{n;s#<value>.*</value>#<value>$AWS_ENDPOINT_URL_S3/gateway/versions.json</value>#}" "$run/Dashboard.exe.config"
 
