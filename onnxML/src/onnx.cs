@@ -52,8 +52,7 @@ namespace onnxML
                 // directory separator.
                 string modelPath = strInPath + "AssemblyAssistant.onnx";
 
-                var resVecs = resVecXf;
-                var inputTensor = resVecs.ToTensor();
+                var inputTensor = resVecXf.ToTensor();
 
                 var options = new SessionOptions();
                 options.GraphOptimizationLevel = GraphOptimizationLevel.ORT_ENABLE_EXTENDED;
@@ -80,9 +79,9 @@ namespace onnxML
                                 var outputProbability = r.AsEnumerable<NamedOnnxValue>(); // IEnumerable<NamedOnnxValue> outputProbability
                                 if (outputProbability != null)
                                 {
-                                    foreach (NamedOnnxValue PT in outputProbability)
+                                    foreach (NamedOnnxValue outputProbabilityRow in outputProbability)
                                     {
-                                        var dictOutputProbability = PT.AsDictionary<long, float>();
+                                        var dictOutputProbability = outputProbabilityRow.AsDictionary<long, float>();
                                         foreach (var keyValuePair in dictOutputProbability)
                                         {
                                             // Key 1 is the positive class; probabilities for other
