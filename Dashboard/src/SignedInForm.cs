@@ -87,11 +87,11 @@ namespace Dashboard
                 FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(strMPFilePathOnDisk);
                 string strMPFileMajor = fileVersionInfo.ProductMajorPart.ToString();
                 string strMPFileMinor = fileVersionInfo.ProductBuildPart.ToString();
-                string strMPFileVersion = Path.GetFileName(fileVersionInfo.FileName);
-                string strLatestMPFileVersion = Path.GetFileName(m_cNewerVersion.URL);
+                string strMPFileName = Path.GetFileName(fileVersionInfo.FileName);
+                string strLatestMPFileName = Path.GetFileName(m_cNewerVersion.URL);
                 if ((m_cNewerVersion.major.Equals(strMPFileMajor)) &&
                     (m_cNewerVersion.MP.Equals(strMPFileMinor)) &&
-                    (strMPFileVersion.Equals(strLatestMPFileVersion)))
+                    (strMPFileName.Equals(strLatestMPFileName)))
                     bSameVersion = true;
             }
 
@@ -390,7 +390,7 @@ namespace Dashboard
             startInfo.FileName = m_sInstalledPathToMP;
             Process installProcess = new Process();
             installProcess.StartInfo = startInfo;
-            bool bRet = installProcess.Start();
+            installProcess.Start();
             m_bShutDownDashboard = true; // This will launch the MSI - and the Dashboard can't be running while the MSI executes
             this.Close();
         }
